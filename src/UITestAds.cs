@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UITestAds : MonoBehaviour
+{
+	void OnEnable()
+	{
+		// Deactivates itself whenever enabled, so the button never stays visible.
+		base.gameObject.SetActive(false);
+	}
+
+	public void OnClick()
+	{
+		LabCave.Bridge.showMediationTestSuiteHeyzapAds();
+	}
+}
