@@ -11,6 +11,6 @@ public class UITestAds : MonoBehaviour
 
 	public void OnClick()
 	{
-		LabCave.Bridge.showMediationTestSuiteHeyzapAds();
+		AlleTro.Bridge.showMediationTestSuiteHeyzapAds();
 	}
 }
