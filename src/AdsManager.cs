@@ -266,7 +266,7 @@ public class AdsManager : MonoBehaviour
                 firstAd = false;
             }
             showingAd = false;
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }
@@ -284,7 +284,7 @@ public class AdsManager : MonoBehaviour
                 firstAd = false;
             }
             showingAd = false;
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }
@@ -300,7 +300,7 @@ public class AdsManager : MonoBehaviour
         }
         else if (state.Equals("audio_finished"))
         {
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }
@@ -321,7 +321,7 @@ public class AdsManager : MonoBehaviour
         }
         else if (state.Equals("hide"))
         {
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }
@@ -338,7 +338,7 @@ public class AdsManager : MonoBehaviour
             Time.timeScale = 1;
             Debug.Log("INCENTIVIZED AD FAILED!!!!!!");
             Bridge.showMessage("Video not available", "Oops, sorry but we are out of videos. Please try again later.");
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }
@@ -353,7 +353,7 @@ public class AdsManager : MonoBehaviour
         }
         else if (state.Equals("audio_finished"))
         {
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }
@@ -363,7 +363,7 @@ public class AdsManager : MonoBehaviour
             Bridge.logEventGoogleAnalytics("Ads", "Show Rewarded", tag + (Database.IsFTUE() ? "_ftue" : string.Empty), null);
 
             Time.timeScale = 1;
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }
@@ -373,7 +373,7 @@ public class AdsManager : MonoBehaviour
         else if (state.Equals("incentivized_result_incomplete"))
         {
             Time.timeScale = 1;
-            if (!Database.LoadSound())
+            if (Database.LoadSound())
             {
                 EventManager.OnUnpauseAudioListener();
             }

@@ -111,6 +111,7 @@ namespace AlleTro
 
         public static void fetchHZInterstitialAd(string tag)
         {
+            Debug.Log("Heyzap: fetch interstitial " + tag);
         }
 
         public static void showHZInterstitialAd(string tag)
