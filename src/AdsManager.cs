@@ -85,7 +85,7 @@ public class AdsManager : MonoBehaviour
             #endregion
 
             #region AdMob Ads
-            admobAds = AdMobAds.Create(AdsManagerData.Instance.android_admobPremiumAdUnit);
+            admobAds = AdMobAds.Create(Application.platform == RuntimePlatform.IPhonePlayer ? AdsManagerData.Instance.iOS_admobPremiumAdUnit : AdsManagerData.Instance.android_admobPremiumAdUnit);
 
             admobAds.OnAdClosed += HandleOnAdClosed;
             admobAds.OnAdFailedToLoad += HandleOnAdFailedLoaded;
@@ -271,6 +271,7 @@ public class AdsManager : MonoBehaviour
                 EventManager.OnUnpauseAudioListener();
             }
             Bridge.fetchHZInterstitialAd("main-menu");
+            Bridge.fetchHZInterstitialAd("score-menu");
             Bridge.fetchHZInterstitialAd("win-menu");
             Bridge.fetchHZInterstitialAd("lose-menu");
             Time.timeScale = 1;

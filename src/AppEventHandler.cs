@@ -483,6 +483,7 @@ public class AppEventHandler : MonoBehaviour
         if (resultIsSucceeded)
         {
             Database.SavePlayerConnected(true);
+            Database.SavePlayerConnectionAttemps(0);
 
             // Is showing leaderboards?
             if (Database.LoadShowingLeaderboard())

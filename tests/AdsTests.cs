@@ -55,6 +55,10 @@ public class AdsTests
         Bridge.InterstitialAdDisplayListenerDelegate("hide", "win-menu");
         Assert.Equal(1, Time.timeScale);
         Assert.False(AudioListener.pause);
+        Bridge.InterstitialAdDisplayListenerDelegate("audio_starting", "win-menu");
+        Assert.True(AudioListener.pause);
+        Bridge.InterstitialAdDisplayListenerDelegate("audio_finished", "win-menu");
+        Assert.False(AudioListener.pause);
 
         Database.UpdateTimePlaying();
         Bridge.InterstitialAdDisplayListenerDelegate("show", "win-menu");
@@ -65,6 +69,7 @@ public class AdsTests
         Assert.Contains("Show Static / win-menu_ftue" + Environment.NewLine, output);
         Assert.Contains("Show Static / win-menu" + Environment.NewLine, output);
         Assert.Contains("Heyzap: fetch interstitial lose-menu", output);
+        Assert.Contains("Heyzap: fetch interstitial score-menu", output);
     }
 
     [Fact]
@@ -76,11 +81,14 @@ public class AdsTests
 
         AdsManager.ShowIncentiviced("freecoins");
         Assert.Contains("Message: Video not available", TestScene.Output());
+        Bridge.IncentivizedAdDisplayListenerDelegate("show", "freecoins");
+        Bridge.IncentivizedAdDisplayListenerDelegate("incentivized_result_complete", "freecoins");
+        Assert.False(AudioListener.pause);
         AdsManager.ShowIncentiviced("freecoins");
         Bridge.IncentivizedAdDisplayListenerDelegate("incentivized_result_incomplete", "freecoins");
         EventManager.WatchVideoCoins -= reward;
 
-        Assert.Equal(1, rewards);
+        Assert.Equal(2, rewards);
         Assert.Equal(1, Time.timeScale);
         Assert.False(AudioListener.pause);
     }
