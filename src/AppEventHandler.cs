@@ -543,9 +543,9 @@ public class AppEventHandler : MonoBehaviour
 
     private void OnProcessingPurchasedProduct(string packId)
     {
-        foreach (AppEventHandlerData.ProductData x in AppEventHandlerData.Instance.coinPacks)
+        foreach (AppEventHandlerData.ProductData product in AppEventHandlerData.Instance.coinPacks)
         {
-            if (x.productIdAndroid == packId)
+            if (product.productIdAndroid == packId)
             {
                 Bridge.Consume(packId);
             }
@@ -569,10 +569,10 @@ public class AppEventHandler : MonoBehaviour
     {
         for (int i = 0; i < AppEventHandlerData.Instance.coinPacks.Length; ++i)
         {
-            AppEventHandlerData.ProductData x = AppEventHandlerData.Instance.coinPacks[i];
-            if (packId == x.productIdAndroid)
+            AppEventHandlerData.ProductData product = AppEventHandlerData.Instance.coinPacks[i];
+            if (packId == product.productIdAndroid)
             {
-                ShopManager.instance.CompleteCoinsPurchase(x.coinsAmount, i + 1);
+                ShopManager.instance.CompleteCoinsPurchase(product.coinsAmount, i + 1);
                 return;
             }
         }
@@ -635,10 +635,10 @@ public class AppEventHandler : MonoBehaviour
     {
         for (int i = 0; i < AppEventHandlerData.Instance.coinPacks.Length; ++i)
         {
-            AppEventHandlerData.ProductData x = AppEventHandlerData.Instance.coinPacks[i];
-            if (productIdentifier == x.productIdIOS)
+            AppEventHandlerData.ProductData product = AppEventHandlerData.Instance.coinPacks[i];
+            if (productIdentifier == product.productIdIOS)
             {
-                ShopManager.instance.CompleteCoinsPurchase(x.coinsAmount, i + 1);
+                ShopManager.instance.CompleteCoinsPurchase(product.coinsAmount, i + 1);
                 return;
             }
         }
