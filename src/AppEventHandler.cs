@@ -292,7 +292,7 @@ public class AppEventHandler : MonoBehaviour
     #region Private Methods
     private void StartInitDate()
     {
-        initDate = System.DateTime.Now;
+        initDate = DateTime.Now;
     }
 
     private void ShowDailyRewardPopUp()
@@ -611,11 +611,8 @@ public class AppEventHandler : MonoBehaviour
     {
         if (resultIsSucceeded)
         {
-            if (resultIsSucceeded)
-            {
-                Bridge.OnStoreKitInitComplete -= OnStoreKitInitComplete;
-                InitPurchasesPrices();
-            }
+            Bridge.OnStoreKitInitComplete -= OnStoreKitInitComplete;
+            InitPurchasesPrices();
         }
     }
 
