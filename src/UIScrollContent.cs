@@ -10,8 +10,7 @@ public class UIScrollContent : MonoBehaviour
 	{
 		float totalHeight = 0;
 		foreach (RawImage image in images) {
-			RectTransform rt = image.rectTransform;
-			totalHeight += rt.rect.height;
+			totalHeight += image.rectTransform.rect.height;
 		}
 		// Width is fixed at 720; height is the images' summed heights plus 400, e.g. two 600-high
 		// images give 1600.

@@ -6,7 +6,7 @@ public class UITestAds : MonoBehaviour
 	void OnEnable()
 	{
 		// Deactivates itself whenever enabled, so the button never stays visible.
-		base.gameObject.SetActive(false);
+		gameObject.SetActive(false);
 	}
 
 	public void OnClick()
